@@ -63,7 +63,7 @@ namespace GameLibrary.Domain.Classes
       else if (maskedStatus.HasFlag(MetadataStatus.MetadataImageDownloadErrorRetry3)) // Retry 3
       {
         failReason = "MetadataImageDownloadErrorRetry3";
-        failCount = 2;
+        failCount = 3;
       }
       else
       {
@@ -78,6 +78,7 @@ namespace GameLibrary.Domain.Classes
       telemetryParams.Add("Title", gameData.Title);
       telemetryParams.Add("FailReason", failReason);
       telemetryParams.Add("FailCount", failCount.ToString());
+      telemetryClient.TrackEvent("GameMetaDataFailure", telemetryParams);
     }
   }
 }

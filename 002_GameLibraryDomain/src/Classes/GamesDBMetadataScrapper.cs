@@ -1,4 +1,5 @@
 using System;
+using System.Configuration;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -10,7 +11,6 @@ using SOLRATRA.NetTools.Factories;
 using SOLRATRA.NetTools.Helpers;
 using SOLRATRA.NetTools.Classes;
 using GameLibrary.Common;
-using GameLibrary.Common.Interfaces;
 using GameLibrary.Common.Classes;
 
 namespace GameLibrary.Domain.Classes
@@ -18,6 +18,10 @@ namespace GameLibrary.Domain.Classes
     public class GamesDBMetadataScrapper : IGamesDBMetadataScrapper
     {
         private static readonly ILogger logger = LoggerFactory.LoggerInstance;
+        /// <summary>
+        /// The TheGamesDB API address, from the TheGamesDBApiUrl setting when it is there.
+        /// </summary>
+        private static readonly string apiUrl = ConfigurationManager.AppSettings["TheGamesDBApiUrl"] ?? "https://api.thegamesdb.net/v1/";
 
         private System.Collections.Generic.List<dynamic> genreList;
         private System.Collections.Generic.List<dynamic> developerList;
@@ -104,7 +108,7 @@ namespace GameLibrary.Domain.Classes
 
             // The key is only substituted at the call, so the logged URL keeps the {0} placeholder
             // rather than the key.
-            string downloadURL = "https://api.thegamesdb.net/v1/" + apiMethod + "?apikey={0}";
+            string downloadURL = apiUrl + apiMethod + "?apikey={0}";
             logger?.WriteLine("GamesDBMetadataScrapper.loadJsonFile downloading " + downloadURL + " through API");
 
             try
@@ -183,7 +187,7 @@ namespace GameLibrary.Domain.Classes
 
             // The fields and include parameters ask for genre ids and boxart in the same response,
             // which the parser below relies on.
-            string downloadURL = "https://api.thegamesdb.net/v1/Games/ByGameName?apikey={0}&name=" +
+            string downloadURL = apiUrl + "Games/ByGameName?apikey={0}&name=" +
                                  System.Web.HttpUtility.UrlEncode(title) +
                                  "&fields=genres&filter%5Bplatform%5D=1&include=boxart";
 

@@ -1,4 +1,4 @@
-using AWCC.NetTools.Helpers;
+using SOLRATRA.NetTools.Helpers;
 using GameLibrary.Common;
 using GameLibrary.Common.Classes;
 using GameLibrary.GOGProviderPlugIn.Classes.GOGInfoFile;

@@ -1,8 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using AWCC.NetTools;
-using AWCC.NetTools.Factories;
+using SOLRATRA.NetTools;
+using SOLRATRA.NetTools.Factories;
 using GameLibrary.Common;
 using GameLibrary.Common.Classes;
 using GameLibrary.ProviderPlugIn;

@@ -76,8 +76,8 @@ namespace GameLibrary.OriginProviderPlugIn.Classes {
             if (!Directory.Exists(originGamesPath))
                 return games;
 
-            // Declared outside the loop, so a failed registry lookup leaves the previous game's
-            // values here; they are only read when a lookup succeeds.
+            // Declared outside the loop; each registry lookup sets them, and they are only read
+            // when a lookup succeeds.
             string appLaucnher = null, appExe = null;
 
             foreach (string gameFolder in Directory.GetDirectories(originGamesPath, "*", SearchOption.TopDirectoryOnly)) {
@@ -103,7 +103,7 @@ namespace GameLibrary.OriginProviderPlugIn.Classes {
 
                 // Falls back to the display name from the install log only when the folder-name
                 // lookup fails; a game with neither keeps the folder name and no launch path.
-                if (AppInfoRegistryHelper.GetAppInfo(gameName, ref appLaucnher, ref appExe) || (isDisplayGameNameFound(displayGameName, out gameName) && AppInfoRegistryHelper.GetAppInfo(gameName, ref appLaucnher, ref appExe))) {
+                if (AppInfoRegistryHelper.GetAppInfo(gameName, out appLaucnher, out appExe) || (isDisplayGameNameFound(displayGameName, out gameName) && AppInfoRegistryHelper.GetAppInfo(gameName, out appLaucnher, out appExe))) {
                     game.Title = gameName;
                     game.LaunchPath = appLaucnher;
                     game.ExePath = appLaucnher;

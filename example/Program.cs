@@ -1,0 +1,42 @@
+using GameLibrary.Domain.Factories;
+using Newtonsoft.Json.Linq;
+using System;
+using System.IO;
+
+namespace GameLibrary.Example
+{
+    /// <summary>
+    /// Discovers the games and apps of this machine into a repository folder, then prints both
+    /// libraries.
+    /// </summary>
+    public static class Program
+    {
+        public static int Main(string[] args)
+        {
+            if (args.Length != 1)
+            {
+                Console.Error.WriteLine("Usage: GameLibrary.Example.exe <repository folder>");
+                return 2;
+            }
+
+            string repositoryPath = Path.GetFullPath(args[0]);
+            Directory.CreateDirectory(repositoryPath);
+
+            GameDiscoveryManagerFactory.NewGameDiscoveryManager().Discover(repositoryPath);
+            AppDiscoveryManagerFactory.NewAppDiscoveryManager().Discover(repositoryPath);
+
+            foreach (string library in new[] { "GameLibrary.json", "AppLibrary.json" })
+            {
+                string libraryPath = Path.Combine(repositoryPath, library);
+                JArray games = File.Exists(libraryPath) ? (JArray)JObject.Parse(File.ReadAllText(libraryPath))["Games"] : new JArray();
+                Console.WriteLine($"{library}: {games.Count} entries");
+                foreach (JToken game in games)
+                {
+                    Console.WriteLine($"  {game["Title"]} | provider: {game["ProviderName"]} | status: {game["Status"]} | cover: {game["FanArtPath"]}");
+                }
+            }
+
+            return 0;
+        }
+    }
+}

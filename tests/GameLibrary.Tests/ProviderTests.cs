@@ -1,0 +1,245 @@
+using GameLibrary.Common.Classes;
+using GameLibrary.Common.Enums;
+using GameLibrary.Domain;
+using GameLibrary.Domain.Factories;
+using Microsoft.Win32;
+using System;
+using System.Data.SQLite;
+using System.IO;
+using System.Linq;
+using System.Text;
+using Xunit;
+
+namespace GameLibrary.Tests
+{
+    /// <summary>
+    /// Each provider's games, laid out on this machine, found and checked through the game
+    /// discovery manager and ProviderPlugInRepository.
+    /// </summary>
+    public class ProviderTests : TestSupport
+    {
+        private readonly IGameDiscoveryManager manager = GameDiscoveryManagerFactory.NewGameDiscoveryManager();
+
+        [Fact]
+        public void SteamGamesComeFromTheManifestsAndTheAppInfoCache()
+        {
+            string steam = LayOutSteam(("440", "Space Miner", "Game"), ("441", "Steam Tool", "Application"));
+
+            Assert.True(manager.Discover(Repository));
+            GameData game = Library().Games.Single();
+            Assert.Equal(("Steam", "steam://rungameid/440", AppStatus.Installed, " -fullscreen"), (game.ProviderName, game.LaunchPath, game.Status, game.LaunchArgs));
+            Assert.Equal(Path.Combine(Path.Combine(steam, "steamapps") + "\\common\\Space Miner", "bin\\game.exe"), game.ExePath);
+
+            Folder(Path.Combine(steam, "steamapps", "downloading\\440"));
+            Assert.True(manager.RefreshStatus(Repository));
+            Assert.Equal(AppStatus.DOWNLOADING, Library().Games.Single().Status);
+
+            System.IO.File.Delete(Path.Combine(steam, "steamapps", "appmanifest_440.acf"));
+            Assert.False(manager.IsApplicationPresent(game.ID, Repository));
+            Assert.Equal(AppStatus.NOT_DOWNLOADED, Library().Games.Single().Status);
+        }
+
+        [Fact]
+        public void SteamReadsTheExtraLibraryFolder()
+        {
+            string steam = LayOutSteam();
+            string extra = Path.Combine(Root, "extra");
+            File(Path.Combine(steam, "steamapps", "libraryfolders.vdf"), $"\"LibraryFolders\"\n{{\n\t\"1\"\t\t\"{extra}\"\n}}\n");
+            File(Path.Combine(extra, "steamapps", "appmanifest_440.acf"), Manifest("440", "Space Miner"));
+            File(Path.Combine(Path.GetDirectoryName(steam), "steam\\appcache\\appinfo.vdf"), AppInfo(("440", "Game")));
+
+            Assert.True(manager.Discover(Repository));
+            Assert.StartsWith(Path.Combine(extra, "steamapps"), Library().Games.Single().ExePath);
+        }
+
+        [Fact]
+        public void OriginGamesComeFromTheManifestsAndTheUninstallEntries()
+        {
+            string content = Folder(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Origin\\LocalContent"));
+            string exe = File(Path.Combine(Root, "Games", "Space Miner", "SpaceMiner.exe"));
+            string installPath = Path.GetDirectoryName(exe);
+            File(Path.Combine(content, "SM_Folder", "game.mfst"), $"?currentstate=kReadyToStart&dipinstallpath={Uri.EscapeDataString(installPath)}&id=OFB-EAST%3a1234&previousstate=kInstalling");
+            // The folder name is not an application's name, so the install log's display name is.
+            File(Path.Combine(installPath, "__Installer", "InstallLog.txt"), "Display Game Name: Space Miner\u00AE!\r\nMore: x\r\n");
+            RegistryValue(RegistryHive.LocalMachine, @"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall\GameLibraryTests.Origin", "DisplayName", "space miner");
+            RegistryValue(RegistryHive.LocalMachine, @"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall\GameLibraryTests.Origin", "DisplayIcon", $"\"{exe}\",0");
+
+            Assert.True(manager.Discover(Repository));
+            GameData game = Library().Games.Single();
+            Assert.Equal(("Origin", "Space Miner", exe, "OFB-EAST:1234", AppStatus.Installed), (game.ProviderName, game.Title, game.LaunchPath, game.ProviderGameID, game.Status));
+
+            System.IO.File.Delete(exe);
+            Assert.False(manager.IsApplicationPresent(game.ID, Repository));
+            Assert.Equal(AppStatus.REMOVED, Library().Games.Single().Status);
+        }
+
+        [Fact]
+        public void UplayGamesComeFromTheConfigurationsFileAndTheRegistry()
+        {
+            string uplay = Path.Combine(Root, "Uplay") + "/";
+            string games = Path.Combine(Root, "UplayGames");
+            string exe = File(Path.Combine(games, "Space Miner", "game.exe"));
+            string thumb = File(uplay + "cache\\assets\\/space.png", System.IO.File.ReadAllBytes(Path.Combine(TestData, "cover.png")));
+            RegistryValue(RegistryHive.LocalMachine, @"SOFTWARE\Ubisoft\Launcher", "InstallDir", uplay);
+            RegistryValue(RegistryHive.LocalMachine, @"SOFTWARE\Ubisoft\Launcher\Installs\4711", "InstallDir", games);
+            File(uplay + "cache\\configuration\\configurations", string.Join("\n",
+                "version: 2.0", "root:", "  name: Space Miner", "  thumb_image: space.png", "  start_game:", "    online:", "      executables:",
+                "        - path:", "            relative: game.exe", "          working_directory:",
+                @"            register: HKEY_LOCAL_MACHINE\SOFTWARE\Ubisoft\Launcher\Installs\4711\InstallDir", "            append: Space Miner",
+                "  installer:", "localizations:", ""));
+
+            Assert.True(manager.Discover(Repository));
+            GameData game = Library().Games.Single();
+            Assert.Equal(("Uplay", "Space Miner", exe, thumb, AppStatus.Installed), (game.ProviderName, game.Title, game.LaunchPath, game.ProviderFanArtPath, game.Status));
+            // The provider's own picture is the cover.
+            Assert.Equal(game.ID + ".png", game.FanArtPath);
+            Assert.Equal("#FAAA3C", game.FanArtColors.Item1.ToHex());
+
+            System.IO.File.Delete(exe);
+            Assert.True(manager.RefreshStatus(Repository));
+            Assert.Equal(AppStatus.NotInstalled, Library().Games.Single().Status);
+        }
+
+        [Fact]
+        public void GogGamesComeFromTheGalaxyDatabaseAndTheInfoFiles()
+        {
+            string installPath = Folder(Path.Combine(Root, "GOG Games", "Space Miner"));
+            string exe = File(Path.Combine(installPath, "bin", "SpaceMiner.exe"));
+            File(Path.Combine(installPath, "goggame-1207.info"),
+                "{\"gameId\":\"1207\",\"name\":\"Space Miner\",\"playTasks\":[{\"isPrimary\":false,\"category\":\"document\",\"path\":\"manual.pdf\"}," +
+                "{\"isPrimary\":true,\"category\":\"game\",\"path\":\"bin/SpaceMiner.exe\",\"arguments\":\"-gog\"}]}");
+            string database = File(@"C:\ProgramData\GOG.com\Galaxy\storage\galaxy-2.0.db", new byte[0]);
+            using (var connection = new SQLiteConnection($"Data Source={database}"))
+            {
+                connection.Open();
+                using (var command = new SQLiteCommand("CREATE TABLE InstalledBaseProducts (productId INTEGER, installationPath TEXT); INSERT INTO InstalledBaseProducts VALUES (1207, @path)", connection))
+                {
+                    command.Parameters.AddWithValue("@path", installPath);
+                    command.ExecuteNonQuery();
+                }
+            }
+
+            Assert.True(manager.Discover(Repository));
+            GameData game = Library().Games.Single();
+            Assert.Equal(("GOG", "Space Miner", exe, "-gog", installPath, AppStatus.Installed), (game.ProviderName, game.Title, game.LaunchPath, game.LaunchArgs, game.LaunchWorkDir, game.Status));
+
+            System.IO.File.Delete(exe);
+            Assert.False(manager.IsApplicationPresent(game.ID, Repository));
+            Assert.Equal(AppStatus.NotInstalled, Library().Games.Single().Status);
+        }
+
+        [Fact]
+        public void WindowsGamesComeFromWmiThenTheGameUXShortcutThenTheRegistry()
+        {
+            Guid fromShortcut = Guid.NewGuid(), fromRegistry = Guid.NewGuid();
+            string installPath = Folder(Path.Combine(Root, "WindowsGames"));
+            string binaryExe = File(Path.Combine(installPath, "Binary.exe"));
+            string shortcutExe = File(Path.Combine(installPath, "Shortcut.exe"));
+            string registryExe = File(Path.Combine(installPath, "Registry.exe"));
+            File(Path.Combine(Root, "wmi", "ROOT", "CIMV2", "Applications", "Games", "Game.json"),
+                $"[{{\"InstanceID\":\"{Guid.NewGuid()}\",\"Name\":\"Binary Game\",\"GameInstallPath\":\"{installPath}\",\"GDFBinaryPath\":\"{binaryExe}\"}}," +
+                $"{{\"InstanceID\":\"{fromShortcut}\",\"Name\":\"Shortcut Game\",\"GameInstallPath\":\"{installPath}\",\"GDFBinaryPath\":\"{installPath}/gdf.dll\"}}," +
+                $"{{\"InstanceID\":\"{fromRegistry}\",\"Name\":\"Registry Game\",\"GameInstallPath\":\"{installPath}\"}}]");
+            File(string.Format(@"{0}\Microsoft\Windows\GameExplorer\{{{1}}}\PlayTasks\0\Play.lnk", Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), fromShortcut),
+                Shortcut(shortcutExe, "", installPath));
+            RegistryValue(RegistryHive.LocalMachine, $@"SOFTWARE\Microsoft\Windows\CurrentVersion\GameUX\Games\{{{fromRegistry}}}", "AppExePath", "Registry.exe");
+
+            // Without a store the provider finds nothing and does not fail.
+            Assert.True(manager.Discover(Repository));
+            Assert.Empty(Library().Games);
+
+            Environment.SetEnvironmentVariable("WMI_REPOSITORY", Path.Combine(Root, "wmi"));
+            try
+            {
+                Assert.True(manager.Discover(Repository));
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("WMI_REPOSITORY", null);
+            }
+
+            var games = Library().Games.OrderBy(x => x.Title).ToList();
+            Assert.Equal(new[] { "Binary Game", "Registry Game", "Shortcut Game" }, games.Select(x => x.Title));
+            Assert.Equal(new[] { binaryExe, registryExe, shortcutExe }, games.Select(x => x.LaunchPath));
+            Assert.All(games, x => Assert.Equal(("Windows", AppStatus.Installed), (x.ProviderName, x.Status)));
+
+            System.IO.File.Delete(registryExe);
+            Assert.False(manager.IsApplicationPresent(games[1].ID, Repository));
+        }
+
+        [Fact]
+        public void PredefinedGamesAreTheListedOnesWhoseExeExists()
+        {
+            string list = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "PredefinedGames.json");
+            string shipped = System.IO.File.ReadAllText(list);
+            string exe = File(Path.Combine(Root, "Predefined", "game.exe"));
+            try
+            {
+                System.IO.File.WriteAllText(list, $"{{\"Games\":[{{\"Title\":\"Space Miner\",\"ProviderGameID\":\"440\",\"ExePath\":\"{exe}\"}}," +
+                    $"{{\"Title\":\"Missing\",\"ProviderGameID\":\"441\",\"ExePath\":\"{exe}.missing\"}}]}}");
+                Assert.True(manager.Discover(Repository));
+            }
+            finally
+            {
+                System.IO.File.WriteAllText(list, shipped);
+            }
+
+            GameData game = Library().Games.Single();
+            Assert.Equal(("Predefined", "Space Miner", "steam://rungameid/440", AppStatus.Installed), (game.ProviderName, game.Title, game.LaunchPath, game.Status));
+
+            System.IO.File.Delete(exe);
+            Assert.False(manager.IsApplicationPresent(game.ID, Repository));
+            Assert.Equal(AppStatus.NotInstalled, Library().Games.Single().Status);
+        }
+
+        /// <summary>
+        /// Steam at Root/steam with a manifest, an installed exe and an appinfo.vdf entry per game.
+        /// </summary>
+        internal string LayOutSteam(params (string id, string name, string type)[] games)
+        {
+            string steam = Folder(Path.Combine(Root, "steam"));
+            Folder(Path.Combine(steam, "steamapps"));
+            RegistryValue(RegistryHive.CurrentUser, @"SOFTWARE\Valve\Steam", "SteamPath", steam);
+            foreach (var game in games)
+            {
+                File(Path.Combine(steam, "steamapps", $"appmanifest_{game.id}.acf"), Manifest(game.id, game.name));
+                File(Path.Combine(Path.Combine(steam, "steamapps") + $"\\common\\{game.name}", "bin\\game.exe"), System.IO.File.ReadAllBytes(Path.Combine(TestData, "IconApp.exe")));
+            }
+            File(Path.Combine(Root, "steam\\appcache\\appinfo.vdf"), AppInfo(games.Select(x => (x.id, x.type)).ToArray()));
+            return steam;
+        }
+
+        private static string Manifest(string id, string name)
+        {
+            return $"\"AppState\"\n{{\n\t\"appid\"\t\t\"{id}\"\n\t\"name\"\t\t\"{name}\"\n\t\"installdir\"\t\t\"{name}\"\n}}\n";
+        }
+
+        /// <summary>
+        /// The binary appinfo.vdf: a header, then per app its id, 45 bytes and a string, then its
+        /// key/value tree (common/type, config/launch/0/executable and arguments).
+        /// </summary>
+        private static byte[] AppInfo(params (string id, string type)[] apps)
+        {
+            using (var stream = new MemoryStream())
+            using (var writer = new BinaryWriter(stream))
+            {
+                writer.Write(new byte[] { 0x27, (byte)'D', (byte)'V', 0x07, 1, 0, 0, 0 });
+                Action<string> text = value => writer.Write(Encoding.UTF8.GetBytes(value + "\0"));
+                Action<byte, string> key = (type, name) => { writer.Write(type); text(name); };
+                foreach (var app in apps)
+                {
+                    writer.Write(uint.Parse(app.id));
+                    writer.Write(new byte[45]);
+                    text("");
+                    key(0, "common"); key(1, "type"); text(app.type); writer.Write((byte)8);
+                    key(0, "config"); key(0, "launch"); key(0, "0");
+                    key(1, "executable"); text("bin/game.exe");
+                    key(1, "arguments"); text("-steam -fullscreen");
+                    writer.Write(new byte[] { 8, 8, 8, 8, 0 });
+                }
+                writer.Write(0u);
+                return stream.ToArray();
+            }
+        }
+    }
+}
