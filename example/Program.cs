@@ -1,5 +1,6 @@
+using GameLibrary.Common.Classes;
 using GameLibrary.Domain.Factories;
-using Newtonsoft.Json.Linq;
+using Newtonsoft.Json;
 using System;
 using System.IO;
 
@@ -28,11 +29,11 @@ namespace GameLibrary.Example
             foreach (string library in new[] { "GameLibrary.json", "AppLibrary.json" })
             {
                 string libraryPath = Path.Combine(repositoryPath, library);
-                JArray games = File.Exists(libraryPath) ? (JArray)JObject.Parse(File.ReadAllText(libraryPath))["Games"] : new JArray();
-                Console.WriteLine($"{library}: {games.Count} entries");
-                foreach (JToken game in games)
+                var repository = File.Exists(libraryPath) ? JsonConvert.DeserializeObject<GameDataRepository>(File.ReadAllText(libraryPath)) : new GameDataRepository();
+                Console.WriteLine($"{library}: {repository.Games.Count} entries");
+                foreach (GameData game in repository.Games)
                 {
-                    Console.WriteLine($"  {game["Title"]} | provider: {game["ProviderName"]} | status: {game["Status"]} | cover: {game["FanArtPath"]}");
+                    Console.WriteLine($"  {game.Title} | provider: {game.ProviderName} | status: {game.Status} | cover: {game.FanArtPath}");
                 }
             }
 

@@ -170,19 +170,9 @@ namespace GameLibrary.Tests
         [Fact]
         public void PredefinedGamesAreTheListedOnesWhoseExeExists()
         {
-            string list = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "PredefinedGames.json");
-            string shipped = System.IO.File.ReadAllText(list);
             string exe = File(Path.Combine(Root, "Predefined", "game.exe"));
-            try
-            {
-                System.IO.File.WriteAllText(list, $"{{\"Games\":[{{\"Title\":\"Space Miner\",\"ProviderGameID\":\"440\",\"ExePath\":\"{exe}\"}}," +
-                    $"{{\"Title\":\"Missing\",\"ProviderGameID\":\"441\",\"ExePath\":\"{exe}.missing\"}}]}}");
-                Assert.True(manager.Discover(Repository));
-            }
-            finally
-            {
-                System.IO.File.WriteAllText(list, shipped);
-            }
+            WithPredefinedGames($"{{\"Title\":\"Space Miner\",\"ProviderGameID\":\"440\",\"ExePath\":\"{exe}\"}}," +
+                $"{{\"Title\":\"Missing\",\"ProviderGameID\":\"441\",\"ExePath\":\"{exe}.missing\"}}", () => Assert.True(manager.Discover(Repository)));
 
             GameData game = Library().Games.Single();
             Assert.Equal(("Predefined", "Space Miner", "steam://rungameid/440", AppStatus.Installed), (game.ProviderName, game.Title, game.LaunchPath, game.Status));
@@ -190,56 +180,6 @@ namespace GameLibrary.Tests
             System.IO.File.Delete(exe);
             Assert.False(manager.IsApplicationPresent(game.ID, Repository));
             Assert.Equal(AppStatus.NotInstalled, Library().Games.Single().Status);
-        }
-
-        /// <summary>
-        /// Steam at Root/steam with a manifest, an installed exe and an appinfo.vdf entry per game.
-        /// </summary>
-        internal string LayOutSteam(params (string id, string name, string type)[] games)
-        {
-            string steam = Folder(Path.Combine(Root, "steam"));
-            Folder(Path.Combine(steam, "steamapps"));
-            RegistryValue(RegistryHive.CurrentUser, @"SOFTWARE\Valve\Steam", "SteamPath", steam);
-            foreach (var game in games)
-            {
-                File(Path.Combine(steam, "steamapps", $"appmanifest_{game.id}.acf"), Manifest(game.id, game.name));
-                File(Path.Combine(Path.Combine(steam, "steamapps") + $"\\common\\{game.name}", "bin\\game.exe"), System.IO.File.ReadAllBytes(Path.Combine(TestData, "IconApp.exe")));
-            }
-            File(Path.Combine(Root, "steam\\appcache\\appinfo.vdf"), AppInfo(games.Select(x => (x.id, x.type)).ToArray()));
-            return steam;
-        }
-
-        private static string Manifest(string id, string name)
-        {
-            return $"\"AppState\"\n{{\n\t\"appid\"\t\t\"{id}\"\n\t\"name\"\t\t\"{name}\"\n\t\"installdir\"\t\t\"{name}\"\n}}\n";
-        }
-
-        /// <summary>
-        /// The binary appinfo.vdf: a header, then per app its id, 45 bytes and a string, then its
-        /// key/value tree (common/type, config/launch/0/executable and arguments).
-        /// </summary>
-        private static byte[] AppInfo(params (string id, string type)[] apps)
-        {
-            using (var stream = new MemoryStream())
-            using (var writer = new BinaryWriter(stream))
-            {
-                writer.Write(new byte[] { 0x27, (byte)'D', (byte)'V', 0x07, 1, 0, 0, 0 });
-                Action<string> text = value => writer.Write(Encoding.UTF8.GetBytes(value + "\0"));
-                Action<byte, string> key = (type, name) => { writer.Write(type); text(name); };
-                foreach (var app in apps)
-                {
-                    writer.Write(uint.Parse(app.id));
-                    writer.Write(new byte[45]);
-                    text("");
-                    key(0, "common"); key(1, "type"); text(app.type); writer.Write((byte)8);
-                    key(0, "config"); key(0, "launch"); key(0, "0");
-                    key(1, "executable"); text("bin/game.exe");
-                    key(1, "arguments"); text("-steam -fullscreen");
-                    writer.Write(new byte[] { 8, 8, 8, 8, 0 });
-                }
-                writer.Write(0u);
-                return stream.ToArray();
-            }
         }
     }
 }

@@ -80,6 +80,49 @@ namespace GameLibrary.Tests
         }
 
         /// <summary>
+        /// Runs the action while the predefined game list beside the plug-in holds the given games.
+        /// </summary>
+        protected static void WithPredefinedGames(string gamesJson, Action action)
+        {
+            string list = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "PredefinedGames.json");
+            string shipped = System.IO.File.ReadAllText(list);
+            try
+            {
+                System.IO.File.WriteAllText(list, $"{{\"Games\":[{gamesJson}]}}");
+                action();
+            }
+            finally
+            {
+                System.IO.File.WriteAllText(list, shipped);
+            }
+        }
+
+        /// <summary>
+        /// The TheGamesDB stand-in at the address of the tests' App.config, until disposed.
+        /// </summary>
+        protected static IDisposable TheGamesDB()
+        {
+            var server = new TheGamesDB.TheGamesDBServer("127.0.0.1:8766", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data"));
+            server.Start();
+            return new Stopper(server.Stop);
+        }
+
+        private class Stopper : IDisposable
+        {
+            private readonly Action stop;
+
+            public Stopper(Action stop)
+            {
+                this.stop = stop;
+            }
+
+            public void Dispose()
+            {
+                stop();
+            }
+        }
+
+        /// <summary>
         /// A shortcut in the Shell Link form: header, a one-item ID list, LinkInfo whose local base
         /// path and common path suffix make the target, then the working folder and arguments.
         /// </summary>
@@ -95,8 +138,9 @@ namespace GameLibrary.Tests
                 writer.Write((ushort)6);
                 writer.Write(new byte[] { 4, 0, 0x1F, 0x50, 0, 0 });
 
-                byte[] basePath = Encoding.ASCII.GetBytes(Path.GetDirectoryName(target) + "/\0");
-                byte[] suffix = Encoding.ASCII.GetBytes(Path.GetFileName(target) + "\0");
+                int split = target.LastIndexOfAny(new[] { '/', '\\' }) + 1;
+                byte[] basePath = Encoding.ASCII.GetBytes(target.Substring(0, split) + "\0");
+                byte[] suffix = Encoding.ASCII.GetBytes(target.Substring(split) + "\0");
                 byte[] volumeId = { 17, 0, 0, 0, 3, 0, 0, 0, 0, 0, 0, 0, 16, 0, 0, 0, 0 };
                 writer.Write(0x1C + volumeId.Length + basePath.Length + suffix.Length);
                 writer.Write(0x1C);
@@ -114,6 +158,56 @@ namespace GameLibrary.Tests
                     writer.Write((ushort)value.Length);
                     writer.Write(Encoding.Unicode.GetBytes(value));
                 }
+                return stream.ToArray();
+            }
+        }
+
+        /// <summary>
+        /// Steam at Root/steam with a manifest, an installed exe and an appinfo.vdf entry per game.
+        /// </summary>
+        protected string LayOutSteam(params (string id, string name, string type)[] games)
+        {
+            string steam = Folder(Path.Combine(Root, "steam"));
+            Folder(Path.Combine(steam, "steamapps"));
+            RegistryValue(RegistryHive.CurrentUser, @"SOFTWARE\Valve\Steam", "SteamPath", steam);
+            foreach (var game in games)
+            {
+                File(Path.Combine(steam, "steamapps", $"appmanifest_{game.id}.acf"), Manifest(game.id, game.name));
+                File(Path.Combine(Path.Combine(steam, "steamapps") + $"\\common\\{game.name}", "bin\\game.exe"), System.IO.File.ReadAllBytes(Path.Combine(TestData, "IconApp.exe")));
+            }
+            File(Path.Combine(Root, "steam\\appcache\\appinfo.vdf"), AppInfo(games.Select(x => (x.id, x.type)).ToArray()));
+            return steam;
+        }
+
+        protected static string Manifest(string id, string name)
+        {
+            return $"\"AppState\"\n{{\n\t\"appid\"\t\t\"{id}\"\n\t\"name\"\t\t\"{name}\"\n\t\"installdir\"\t\t\"{name}\"\n}}\n";
+        }
+
+        /// <summary>
+        /// The binary appinfo.vdf: a header, then per app its id, 45 bytes and a string, then its
+        /// key/value tree (common/type, config/launch/0/executable and arguments).
+        /// </summary>
+        protected static byte[] AppInfo(params (string id, string type)[] apps)
+        {
+            using (var stream = new MemoryStream())
+            using (var writer = new BinaryWriter(stream))
+            {
+                writer.Write(new byte[] { 0x27, (byte)'D', (byte)'V', 0x07, 1, 0, 0, 0 });
+                Action<string> text = value => writer.Write(Encoding.UTF8.GetBytes(value + "\0"));
+                Action<byte, string> key = (type, name) => { writer.Write(type); text(name); };
+                foreach (var app in apps)
+                {
+                    writer.Write(uint.Parse(app.id));
+                    writer.Write(new byte[45]);
+                    text("");
+                    key(0, "common"); key(1, "type"); text(app.type); writer.Write((byte)8);
+                    key(0, "config"); key(0, "launch"); key(0, "0");
+                    key(1, "executable"); text("bin/game.exe");
+                    key(1, "arguments"); text("-steam -fullscreen");
+                    writer.Write(new byte[] { 8, 8, 8, 8, 0 });
+                }
+                writer.Write(0u);
                 return stream.ToArray();
             }
         }
