@@ -23,8 +23,12 @@ namespace GameLibrary.Tests
         {
             string target = LayOutStartMenu();
 
-            GameData app = Library("AppLibrary.json").Games.Single();
+            var apps = Library("AppLibrary.json").Games.OrderBy(x => x.Title).ToList();
+            Assert.Equal(new[] { "Space Miner", "Tile Garden" }, apps.Select(x => x.Title));
+            GameData app = apps[0];
             Assert.Equal(("Space Miner", target, "-windowed", Root, "Mineur spatial"), (app.Title, app.LaunchPath, app.LaunchArgs, app.LaunchWorkDir, app.DisplayTitle));
+            // An indirect resource name needs the Windows shell, which is not here.
+            Assert.Null(apps[1].DisplayTitle);
             Assert.Equal(app.ID + "-icon.png", app.IconPath);
             Assert.True(System.IO.File.Exists(Path.Combine(Repository, "Icons", app.IconPath)));
         }
@@ -33,7 +37,7 @@ namespace GameLibrary.Tests
         public void AddAppsToLibraryCopiesTheChosenScannedApps()
         {
             LayOutStartMenu();
-            GameData scanned = Library("AppLibrary.json").Games.Single();
+            GameData scanned = Library("AppLibrary.json").Games.Single(x => x.Title == "Space Miner");
 
             Assert.True(manager.AddAppsToLibrary(new List<string> { scanned.ID }, Repository));
 
@@ -131,8 +135,8 @@ namespace GameLibrary.Tests
         }
 
         /// <summary>
-        /// Shortcuts in the machine's and the user's Start Menu, of which only "Space Miner" is an
-        /// app; discovers them and returns its target.
+        /// Shortcuts in the machine's and the user's Start Menu, of which "Space Miner" and "Tile
+        /// Garden" are apps; discovers them and returns Space Miner's target.
         /// </summary>
         private string LayOutStartMenu()
         {
@@ -142,6 +146,8 @@ namespace GameLibrary.Tests
             File(Path.Combine(global, "Games", "Space Miner.lnk"), Shortcut(target, "-windowed", Root));
             File(Path.Combine(global, "Games", "desktop.ini"), "[.ShellClassInfo]\r\n[LocalizedFileNames]\r\nSpace Miner.lnk=Mineur spatial\r\n");
             File(Path.Combine(global, "Games", "Uninstall Space Miner.lnk"), Shortcut(target, "", Root));
+            File(Path.Combine(user, "Tile Garden.lnk"), Shortcut(CopyIconApp("TileGarden.exe"), "", Root));
+            File(Path.Combine(user, "desktop.ini"), "[LocalizedFileNames]\r\nTile Garden.lnk=@%SystemRoot%\\system32\\shell32.dll,-22067\r\n");
             File(Path.Combine(user, "Readme.lnk"), Shortcut(Path.Combine(Root, "readme.txt"), "", Root));
             File(Path.Combine(user, "Remove.lnk"), Shortcut(Path.Combine(Root, "unins000.exe"), "", Root));
             File(Path.Combine(user, "Repair.lnk"), Shortcut(@"C:\Windows\Installer\{1234}\setup.exe", "", Root));
