@@ -91,7 +91,6 @@ namespace GameLibrary.Common.Classes
                 if (update())
                 {
                     IsGameDataRepositoryChanged = true;
-                    LastUpdate = DateTime.Now;
                 }
             }
         }

@@ -7,7 +7,6 @@ namespace GameLibrary.Common.Classes
     {
         public static SerializableColor Empty => new SerializableColor();
 
-        public byte A { get; set; }
         public byte R { get; set; }
         public byte G { get; set; }
         public byte B { get; set; }
