@@ -88,10 +88,7 @@ namespace GameLibrary.Common.Classes
         {
             lock (changing)
             {
-                if (update())
-                {
-                    IsGameDataRepositoryChanged = true;
-                }
+                IsGameDataRepositoryChanged |= update();
             }
         }
 
