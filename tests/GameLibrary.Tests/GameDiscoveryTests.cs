@@ -20,8 +20,8 @@ namespace GameLibrary.Tests
             SaveLibrary(
                 new GameData { Title = "Manual", LaunchPath = manualExe, ManuallyAdded = true },
                 new GameData { Title = "Vanished", LaunchPath = "steam://rungameid/999", ExePath = manualExe },
-                new GameData { Title = "Added By Hand", LaunchPath = "steam://rungameid/442", ExePath = manualExe, ManuallyAdded = true });
-            LayOutSteam(("440", "Space Miner", "Game"), ("441", "Steam Tool", "Application"), ("442", "Tile Garden", "Game"));
+                new GameData { Title = "Added By Hand", LaunchPath = "steam://rungameid/442", ManuallyAdded = true });
+            string steam = LayOutSteam(("440", "Space Miner", "Game"), ("441", "Steam Tool", "Application"), ("442", "Tile Garden", "Game"));
 
             // The predefined list reports Steam's 440 again: the provider enumerated first wins.
             WithPredefinedGames($"{{\"Title\":\"Predefined Miner\",\"ProviderGameID\":\"440\",\"ExePath\":\"{manualExe}\"}}", () => Assert.True(manager.Discover(Repository)));
@@ -30,6 +30,7 @@ namespace GameLibrary.Tests
             Assert.Equal(new[] { "Added By Hand", "Manual", "Space Miner" }, games.Keys.OrderBy(x => x));
             Assert.True(games["Manual"].ManuallyAdded);
             Assert.False(games["Added By Hand"].ManuallyAdded);
+            Assert.Equal(Path.Combine(Path.Combine(steam, "steamapps") + "\\common\\Tile Garden", "bin\\game.exe"), games["Added By Hand"].ExePath);
 
             GameData spaceMiner = games["Space Miner"];
             Assert.Equal(("Steam", AppStatus.Installed), (spaceMiner.ProviderName, spaceMiner.Status));

@@ -98,11 +98,12 @@ namespace GameLibrary.Tests
         }
 
         /// <summary>
-        /// The TheGamesDB stand-in at the address of the tests' App.config, until disposed.
+        /// The TheGamesDB stand-in at the address of the tests' App.config, until disposed; its own
+        /// data unless another folder is given.
         /// </summary>
-        protected static IDisposable TheGamesDB()
+        protected static IDisposable TheGamesDB(string dataFolder = null)
         {
-            var server = new TheGamesDB.TheGamesDBServer("127.0.0.1:8766", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data"));
+            var server = new TheGamesDB.TheGamesDBServer("127.0.0.1:8766", dataFolder ?? Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data"));
             server.Start();
             return new Stopper(server.Stop);
         }

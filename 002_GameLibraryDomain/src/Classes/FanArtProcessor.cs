@@ -42,11 +42,16 @@ namespace GameLibrary.Domain.Classes
             if (!string.IsNullOrEmpty(game.FanArtUrl))
             {
                 // A downloaded picture replaces the local one when there is no local picture or
-                // when the local one is landscape (wider than tall).
+                // when the local one is landscape (wider than tall); a failed download keeps it.
                 if (image == null || image.Width > image.Height)
                 {
                     PathHelper.CombinePath(new string[] { fanArtRepositoryPath, game.ID + ".png" }, out sanitizedPath);
-                    retrieveImageFromUrl(game.FanArtUrl, out image);
+                    retrieveImageFromUrl(game.FanArtUrl, out Image downloadedImage);
+                    if (downloadedImage != null)
+                    {
+                        image?.Dispose();
+                        image = downloadedImage;
+                    }
                 }
             }
 
@@ -224,9 +229,10 @@ namespace GameLibrary.Domain.Classes
             }
             finally
             {
-                // This disposes the caller's image too, because bitmap starts as that same object;
-                // callers must not use the image after this call.
+                // This disposes the caller's image too, resized or not; callers must not use the
+                // image after this call.
                 bitmap?.Dispose();
+                image?.Dispose();
 
                 GC.Collect();
             }
@@ -258,7 +264,12 @@ namespace GameLibrary.Domain.Classes
                             return;
                         }
 
-                        image = Image.FromStream(input);
+                        // GDI+ may read the stream for as long as the image lives, so the picture
+                        // is copied before the stream is closed.
+                        using (Image streamImage = Image.FromStream(input))
+                        {
+                            image = new Bitmap(streamImage);
+                        }
                         input.Close();
                     }
                 }
@@ -324,6 +335,7 @@ namespace GameLibrary.Domain.Classes
             finally
             {
                 bitmapIcon?.Dispose();
+                icon?.Dispose();
 
                 GC.Collect();
             }
@@ -343,6 +355,7 @@ namespace GameLibrary.Domain.Classes
                 if (iconForFile != null)
                 {
                     bitmapIcon = iconForFile.ToBitmap();
+                    iconForFile.Dispose();
 
                     bitmapIconSmall = new Bitmap(86, 120);
                     using (Graphics graphics = Graphics.FromImage(bitmapIconSmall))

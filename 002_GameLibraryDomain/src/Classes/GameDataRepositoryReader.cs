@@ -51,6 +51,7 @@ namespace GameLibrary.Domain.Classes
                 if (gameDataRepository == null)
                 {
                     logger?.WriteLine($"GameDataRepositoryReader.Load libraryPath {libraryPath} deserialization failed");
+                    gameDataRepository = new GameDataRepository();
                     return false;
                 }
             }

@@ -334,8 +334,8 @@ namespace GameLibrary.Domain.Classes
         }
       }
 
-      // Second pass: existing entries get an exe path only when the discovered game has none. They
-      // always take the newly discovered launch arguments.
+      // Second pass: existing entries take the discovered exe path, or when the discovered game has
+      // none, one found as for a new entry. They always take the newly discovered launch arguments.
       foreach (var game in games)
       {
         var gameData = gameDataRepository.Games.FirstOrDefault(gd => gd.ID == game.ID);
@@ -353,6 +353,10 @@ namespace GameLibrary.Domain.Classes
             {
               gameData.ExePath = iconPath;
             }
+          }
+          else
+          {
+            gameData.ExePath = game.ExePath;
           }
 
           gameData.LaunchArgs = game.LaunchArgs;
