@@ -5,6 +5,8 @@ using GameLibrary.Domain.Factories;
 using Microsoft.Win32;
 using System;
 using System.Data.SQLite;
+using System.Drawing;
+using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -25,7 +27,11 @@ namespace GameLibrary.Tests
         {
             string steam = LayOutSteam(("440", "Space Miner", "Game"), ("441", "Steam Tool", "Application"));
 
-            Assert.True(manager.Discover(Repository));
+            // Steam holds its cache open while the library reads it.
+            using (System.IO.File.Open(Path.Combine(Root, "steam\\appcache\\appinfo.vdf"), FileMode.Open, FileAccess.ReadWrite, FileShare.Read))
+            {
+                Assert.True(manager.Discover(Repository));
+            }
             GameData game = Library().Games.Single();
             Assert.Equal(("Steam", "steam://rungameid/440", AppStatus.Installed, " -fullscreen"), (game.ProviderName, game.LaunchPath, game.Status, game.LaunchArgs));
             Assert.Equal(Path.Combine(Path.Combine(steam, "steamapps") + "\\common\\Space Miner", "bin\\game.exe"), game.ExePath);
@@ -79,19 +85,30 @@ namespace GameLibrary.Tests
             string uplay = Path.Combine(Root, "Uplay") + "/";
             string games = Path.Combine(Root, "UplayGames");
             string exe = File(Path.Combine(games, "Space Miner", "game.exe"));
-            string thumb = File(uplay + "cache\\assets\\/space.png", System.IO.File.ReadAllBytes(Path.Combine(TestData, "cover.png")));
+            string thumb = File(uplay + "cache\\assets\\/space.png");
+            using (var picture = Image.FromFile(Path.Combine(TestData, "cover.png")))
+            {
+                picture.RotateFlip(RotateFlipType.Rotate90FlipNone);
+                picture.Save(thumb, ImageFormat.Png);
+            }
             RegistryValue(RegistryHive.LocalMachine, @"SOFTWARE\Ubisoft\Launcher", "InstallDir", uplay);
             RegistryValue(RegistryHive.LocalMachine, @"SOFTWARE\Ubisoft\Launcher\Installs\4711", "InstallDir", games);
             File(uplay + "cache\\configuration\\configurations", string.Join("\n",
-                "version: 2.0", "root:", "  name: Space Miner", "  thumb_image: space.png", "  start_game:", "    online:", "      executables:",
+                "version: 2.0", "root:", "  name: Closed By The Next Root", "root:", "  name: Space Miner", "  thumb_image: space.png", "  start_game:", "    online:", "      executables:",
                 "        - path:", "            relative: game.exe", "          working_directory:",
                 @"            register: HKEY_LOCAL_MACHINE\SOFTWARE\Ubisoft\Launcher\Installs\4711\InstallDir", "            append: Space Miner",
                 "  installer:", "localizations:", ""));
 
-            Assert.True(manager.Discover(Repository));
+            // TheGamesDB knows the game, but not its boxart picture; it has no genre or developer
+            // lists, which the shared scrapper would keep for the later tests.
+            string data = Path.GetDirectoryName(File(Path.Combine(Root, "data", "games.json"), "{\"games\":[{\"id\":1,\"game_title\":\"Space Miner\",\"boxart\":\"missing.png\"}]}"));
+            using (TheGamesDB(data))
+            {
+                Assert.True(manager.Discover(Repository));
+            }
             GameData game = Library().Games.Single();
             Assert.Equal(("Uplay", "Space Miner", exe, thumb, AppStatus.Installed), (game.ProviderName, game.Title, game.LaunchPath, game.ProviderFanArtPath, game.Status));
-            // The provider's own picture is the cover.
+            // The provider's own picture, landscape, stays the cover when the boxart cannot be had.
             Assert.Equal(game.ID + ".png", game.FanArtPath);
             Assert.Equal("#FAAA3C", game.FanArtColors.Item1.ToHex());
 
@@ -137,7 +154,8 @@ namespace GameLibrary.Tests
             string shortcutExe = File(Path.Combine(installPath, "Shortcut.exe"));
             string registryExe = File(Path.Combine(installPath, "Registry.exe"));
             File(Path.Combine(Root, "wmi", "ROOT", "CIMV2", "Applications", "Games", "Game.json"),
-                $"[{{\"InstanceID\":\"{Guid.NewGuid()}\",\"Name\":\"Binary Game\",\"GameInstallPath\":\"{installPath}\",\"GDFBinaryPath\":\"{binaryExe}\"}}," +
+                $"[{{\"InstanceID\":\"\",\"Name\":\"No ID\",\"GameInstallPath\":\"{installPath}\"}}," +
+                $"{{\"InstanceID\":\"{Guid.NewGuid()}\",\"Name\":\"Binary Game\",\"GameInstallPath\":\"{installPath}\",\"GDFBinaryPath\":\"{binaryExe}\"}}," +
                 $"{{\"InstanceID\":\"{fromShortcut}\",\"Name\":\"Shortcut Game\",\"GameInstallPath\":\"{installPath}\",\"GDFBinaryPath\":\"{installPath}/gdf.dll\"}}," +
                 $"{{\"InstanceID\":\"{fromRegistry}\",\"Name\":\"Registry Game\",\"GameInstallPath\":\"{installPath}\"}}]");
             File(string.Format(@"{0}\Microsoft\Windows\GameExplorer\{{{1}}}\PlayTasks\0\Play.lnk", Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), fromShortcut),

@@ -59,6 +59,7 @@ namespace GameLibrary.UplayProviderPlugIn.Classes
             }
             catch (Exception)
             {
+                status = AppStatus.UNKNOWN;
                 return false;
             }
 
@@ -94,7 +95,7 @@ namespace GameLibrary.UplayProviderPlugIn.Classes
         {
             var myGames = new List<IGameData>();  // The list of games
 
-            string line;
+            string line = null;
 
             var ORIGIN_TOKEN_0 = "root:";   // Start of a game details
             var ORIGIN_TOKEN_1 = "installer:";  // End of a game details
@@ -122,7 +123,7 @@ namespace GameLibrary.UplayProviderPlugIn.Classes
                  *  However, we need the game's description, title, image, id, etc.
                  */
 
-                while ((line = sr.ReadLine()) != null)
+                while (resetGame || (line = sr.ReadLine()) != null)
                 {
                     /*  STAGE ONE:
                      *  Search for a unique ID, then fill it in the Game structure.

@@ -22,7 +22,7 @@ namespace GameLibrary.SteamProviderPlugIn.Classes
                         _appInfos.Clear();
                         try
                         {
-                            using (BinaryReader reader = new BinaryReader(File.Open(vdfPath, FileMode.Open)))
+                            using (BinaryReader reader = new BinaryReader(File.Open(vdfPath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
                             {
                                 reader.ReadByte();
                                 // Byte 0 is skipped; bytes 1 and 2 must be 'D' and 'V' or the

@@ -73,6 +73,7 @@ namespace GameLibrary.WindowsProviderPlugIn.Classes
             }
             catch (Exception)
             {
+                status = AppStatus.Unknown;
                 return false;
             }
 
@@ -198,11 +199,12 @@ namespace GameLibrary.WindowsProviderPlugIn.Classes
                 applicationExePath = gdfBinaryPath;
             }
 
-            // new Guid throws on an empty or malformed InstanceID, which aborts the whole WMI loop
-            // through the outer catch.
+            // An empty or malformed InstanceID gives Guid.Empty rather than ending the discovery of
+            // every game.
+            Guid.TryParse(id, out Guid gameId);
             return new WMIGameDataClass
             {
-                Id = new Guid(id),
+                Id = gameId,
                 Name = name,
                 InstallationPath = installPath,
                 ApplicationExePath = applicationExePath
