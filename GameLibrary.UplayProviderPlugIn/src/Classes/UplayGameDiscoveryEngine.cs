@@ -97,20 +97,20 @@ namespace GameLibrary.UplayProviderPlugIn.Classes
 
             string line = null;
 
-            var ORIGIN_TOKEN_0 = "root:";   // Start of a game details
-            var ORIGIN_TOKEN_1 = "installer:";  // End of a game details
-            var ORIGIN_TOKEN_2 = "offline:"; // Also, End of a game details
-            var ORIGIN_TOKEN_3 = "localizations:"; // Indicates that we are near the end of the file
-            var ORIGIN_TOKEN_4 = "thumb_image: "; // The token preceding a game's image's path on the cmputer
-            var ORIGIN_TOKEN_5 = " name: "; // The token preceding a game's name on the cmputer
-            var ORIGIN_TOKEN_6 = "game_identifier: "; // The token preceding a game's unique id on the cmputer
-            var ORIGIN_TOKEN_7 = "relative: "; // The token indicating that game's path is relevant to path that precedes it
-            var ORIGIN_TOKEN_8 = "append: "; // The token indicating that the game path is relevant to the path that follows it
-            var ORIGIN_TOKEN_9 = "register: "; // The token indicating that the game path follows the path specified in the registry
+            var ROOT_TOKEN = "root:";   // Start of a game details
+            var INSTALLER_TOKEN = "installer:";  // End of a game details
+            var OFFLINE_TOKEN = "offline:"; // Also, End of a game details
+            var LOCALIZATIONS_TOKEN = "localizations:"; // Indicates that we are near the end of the file
+            var THUMB_IMAGE_TOKEN = "thumb_image: "; // The token preceding a game's image's path on the cmputer
+            var NAME_TOKEN = " name: "; // The token preceding a game's name on the cmputer
+            var GAME_IDENTIFIER_TOKEN = "game_identifier: "; // The token preceding a game's unique id on the cmputer
+            var RELATIVE_TOKEN = "relative: "; // The token indicating that game's path is relevant to path that precedes it
+            var APPEND_TOKEN = "append: "; // The token indicating that the game path is relevant to the path that follows it
+            var REGISTER_TOKEN = "register: "; // The token indicating that the game path follows the path specified in the registry
 
             var wasGameAdded = false;   // Indicates weather a game was added
             var resetGame = false;  // Indicates if a new game is found
-            string id, registerPath = null, relativePath, appendPath;
+            string value, registerPath = null, relativePath, appendPath;
             var gameCounter = 0;
             IGameData currGame = null;
 
@@ -128,15 +128,15 @@ namespace GameLibrary.UplayProviderPlugIn.Classes
                     /*  STAGE ONE:
                      *  Search for a unique ID, then fill it in the Game structure.
                      */
-                    if (line.Contains(ORIGIN_TOKEN_6))
+                    if (line.Contains(GAME_IDENTIFIER_TOKEN))
                     {
                         // Outside a game block the identifier becomes the title of the previous
                         // game; a later " name: " line inside a block overwrites it.
-                        id = line.Substring(line.IndexOf(ORIGIN_TOKEN_6) + ORIGIN_TOKEN_6.Length);
+                        value = line.Substring(line.IndexOf(GAME_IDENTIFIER_TOKEN) + GAME_IDENTIFIER_TOKEN.Length);
 
                         if (currGame != null)
                         {
-                            currGame.Title = id;
+                            currGame.Title = value;
                         }
                     }
 
@@ -145,7 +145,7 @@ namespace GameLibrary.UplayProviderPlugIn.Classes
                    /* STAGE THREE:
                     * Determine path by parsing and reading entry from registry.
                     */
-                    if (line.Contains(ORIGIN_TOKEN_0) | resetGame)
+                    if (line.Contains(ROOT_TOKEN) | resetGame)
                     {
                         resetGame = false;
 
@@ -169,43 +169,43 @@ namespace GameLibrary.UplayProviderPlugIn.Classes
                         {
                             #region Names, images, id
 
-                            if (line.Contains(ORIGIN_TOKEN_4))
+                            if (line.Contains(THUMB_IMAGE_TOKEN))
                             {
-                                imgName = line.Substring(line.IndexOf(ORIGIN_TOKEN_4) + ORIGIN_TOKEN_4.Length);
+                                imgName = line.Substring(line.IndexOf(THUMB_IMAGE_TOKEN) + THUMB_IMAGE_TOKEN.Length);
                                 if (PathHelper.CombinePathAndCheckFileExists(new string[] { imgPath, imgName }, out string fullTempPath))
                                 {
                                     currGame.ProviderFanArtPath = fullTempPath;
                                 }
                             }
 
-                            if (line.Contains(ORIGIN_TOKEN_5))
+                            if (line.Contains(NAME_TOKEN))
                             {
-                                id = line.Substring(line.IndexOf(ORIGIN_TOKEN_5) + ORIGIN_TOKEN_5.Length);
-                                id = id.Replace("\"", "");
-                                currGame.Title = id;
+                                value = line.Substring(line.IndexOf(NAME_TOKEN) + NAME_TOKEN.Length);
+                                value = value.Replace("\"", "");
+                                currGame.Title = value;
                             }
 
-                            if (line.Contains(ORIGIN_TOKEN_7))
+                            if (line.Contains(RELATIVE_TOKEN))
                             {
-                                id = line.Substring(line.IndexOf(ORIGIN_TOKEN_7) + ORIGIN_TOKEN_7.Length);
+                                value = line.Substring(line.IndexOf(RELATIVE_TOKEN) + RELATIVE_TOKEN.Length);
 
-                                relativePath = id;
+                                relativePath = value;
                             }
 
                             // Only the first usable "register: " line sets the launch path, and
                             // only after a "relative: " line has been seen in the same block.
-                            if(string.IsNullOrEmpty(currGame.LaunchPath) && line.Contains(ORIGIN_TOKEN_9) && !string.IsNullOrEmpty(relativePath) )
+                            if(string.IsNullOrEmpty(currGame.LaunchPath) && line.Contains(REGISTER_TOKEN) && !string.IsNullOrEmpty(relativePath) )
                             {
-                                id = line.Substring(line.IndexOf(ORIGIN_TOKEN_9) + ORIGIN_TOKEN_9.Length);
+                                value = line.Substring(line.IndexOf(REGISTER_TOKEN) + REGISTER_TOKEN.Length);
 
-                                id = id.Replace("\"", "");
-                                id = id.Replace("\\\\", "\\");
+                                value = value.Replace("\"", "");
+                                value = value.Replace("\\\\", "\\");
 
                                 //format the value a bit
-                                id = id.Substring(id.IndexOf("\\") + 1, id.Length - id.IndexOf("\\") - 1);
+                                value = value.Substring(value.IndexOf("\\") + 1, value.Length - value.IndexOf("\\") - 1);
 
-                                registryItem = id.Substring(id.LastIndexOf("\\") + 1, id.Length - id.LastIndexOf("\\") - 1);
-                                registryContainer = id.Substring(0, id.LastIndexOf("\\"));
+                                registryItem = value.Substring(value.LastIndexOf("\\") + 1, value.Length - value.LastIndexOf("\\") - 1);
+                                registryContainer = value.Substring(0, value.LastIndexOf("\\"));
 
                                 registryValue = readRegistryValue(registryContainer, registryItem);
 
@@ -221,11 +221,11 @@ namespace GameLibrary.UplayProviderPlugIn.Classes
 
                             // An "append: " path overrides the register-based path, combining
                             // register, append and relative in that order.
-                            if(line.Contains(ORIGIN_TOKEN_8) && !string.IsNullOrEmpty(relativePath) && !string.IsNullOrEmpty(registerPath))
+                            if(line.Contains(APPEND_TOKEN) && !string.IsNullOrEmpty(relativePath) && !string.IsNullOrEmpty(registerPath))
                             {
-                                id = line.Substring(line.IndexOf(ORIGIN_TOKEN_8) + ORIGIN_TOKEN_8.Length);
+                                value = line.Substring(line.IndexOf(APPEND_TOKEN) + APPEND_TOKEN.Length);
 
-                                appendPath = id;
+                                appendPath = value;
 
                                 if(PathHelper.CombinePath(new string[] { registerPath, appendPath, relativePath }, out fullPath))
                                 {
@@ -237,17 +237,17 @@ namespace GameLibrary.UplayProviderPlugIn.Classes
                             /*  STAGE FOUR:
                              *  Is there another game to parse?
                              */
-                            if (line.Contains(ORIGIN_TOKEN_1) || line.Contains(ORIGIN_TOKEN_2))
+                            if (line.Contains(INSTALLER_TOKEN) || line.Contains(OFFLINE_TOKEN))
                             {
                                 // End of current game
                                 break;
                             }
-                            else if (line.Contains(ORIGIN_TOKEN_3))
+                            else if (line.Contains(LOCALIZATIONS_TOKEN))
                             {
                                 // end of Data
                                 break;
                             }
-                            else if (line.Contains(ORIGIN_TOKEN_0))
+                            else if (line.Contains(ROOT_TOKEN))
                             {
                                 // Start of a new game
                                 // Skip the conditional check in the while loop and directly go to STAGE THREE:
