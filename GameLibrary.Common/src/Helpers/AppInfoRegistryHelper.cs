@@ -11,12 +11,12 @@ namespace GameLibrary.Common.Helpers
         /// <summary>
         /// Finds the installed application whose DisplayName is the name, ignoring case, in the
         /// machine's 64-bit and 32-bit views, then the user's. iconPath is its DisplayIcon without
-        /// quotes or icon index, launchPath its InstallLocation. True when an icon path was found.
+        /// quotes or icon index, installLocation its InstallLocation. True when an icon path was found.
         /// </summary>
-        public static bool GetAppInfo(string name, out string iconPath, out string launchPath)
+        public static bool GetAppInfo(string name, out string iconPath, out string installLocation)
         {
             iconPath = null;
-            launchPath = null;
+            installLocation = null;
 
             var hives = new[]
             {
@@ -47,7 +47,7 @@ namespace GameLibrary.Common.Helpers
                                 }
 
                                 iconPath = Regex.Replace(appKey.GetValue("DisplayIcon")?.ToString() ?? string.Empty, @",-?\d+$", "").Replace("\"", "");
-                                launchPath = appKey.GetValue("InstallLocation")?.ToString();
+                                installLocation = appKey.GetValue("InstallLocation")?.ToString();
                                 if (!string.IsNullOrEmpty(iconPath))
                                 {
                                     return true;

@@ -349,7 +349,7 @@ namespace GameLibrary.Domain.Classes
             {
               gameData.ExePath = game.LaunchPath;
             }
-            else if (AppInfoRegistryHelper.GetAppInfo(game.Title, out string iconPath, out string foundLaunchPath))
+            else if (AppInfoRegistryHelper.GetAppInfo(game.Title, out string iconPath, out string foundInstallLocation))
             {
               gameData.ExePath = iconPath;
             }
@@ -369,7 +369,7 @@ namespace GameLibrary.Domain.Classes
             {
               game.ExePath = game.LaunchPath;
             }
-            else if (AppInfoRegistryHelper.GetAppInfo(game.Title, out string iconPath, out string foundLaunchPath))
+            else if (AppInfoRegistryHelper.GetAppInfo(game.Title, out string iconPath, out string foundInstallLocation))
             {
               game.ExePath = iconPath;
             }

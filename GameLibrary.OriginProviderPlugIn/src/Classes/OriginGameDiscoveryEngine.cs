@@ -78,7 +78,7 @@ namespace GameLibrary.OriginProviderPlugIn.Classes {
 
             // Declared outside the loop; each registry lookup sets them, and they are only read
             // when a lookup succeeds.
-            string appLaucnher = null, appExe = null;
+            string appExePath = null, appInstallLocation = null;
 
             foreach (string gameFolder in Directory.GetDirectories(originGamesPath, "*", SearchOption.TopDirectoryOnly)) {
                 string[] mfsts = Directory.GetFiles(gameFolder, "*.mfst", SearchOption.TopDirectoryOnly);
@@ -86,7 +86,7 @@ namespace GameLibrary.OriginProviderPlugIn.Classes {
                     continue;
 
                 string mfst = mfsts[0];
-                if (!isValidMFSTFile(mfst, out string providerGameID, out string displayGameName, out bool isDownloading))
+                if (!isValidMFSTFile(mfst, out string providerGameID, out string installPath, out bool isDownloading))
                     continue;
 
                 var game = new GameData {
@@ -103,10 +103,10 @@ namespace GameLibrary.OriginProviderPlugIn.Classes {
 
                 // Falls back to the display name from the install log only when the folder-name
                 // lookup fails; a game with neither keeps the folder name and no launch path.
-                if (AppInfoRegistryHelper.GetAppInfo(gameName, out appLaucnher, out appExe) || (isDisplayGameNameFound(displayGameName, out gameName) && AppInfoRegistryHelper.GetAppInfo(gameName, out appLaucnher, out appExe))) {
+                if (AppInfoRegistryHelper.GetAppInfo(gameName, out appExePath, out appInstallLocation) || (isDisplayGameNameFound(installPath, out gameName) && AppInfoRegistryHelper.GetAppInfo(gameName, out appExePath, out appInstallLocation))) {
                     game.Title = gameName;
-                    game.LaunchPath = appLaucnher;
-                    game.ExePath = appLaucnher;
+                    game.LaunchPath = appExePath;
+                    game.ExePath = appExePath;
                 }
 
                 games.Add(game);
