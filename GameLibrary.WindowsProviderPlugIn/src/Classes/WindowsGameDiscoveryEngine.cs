@@ -98,15 +98,15 @@ namespace GameLibrary.WindowsProviderPlugIn.Classes
             // list instead of failing.
             try
             {
-                ConnectionOptions ConnectionOptions = new ConnectionOptions();
-                ManagementScope ManagementScope = new ManagementScope(@"ROOT\CIMV2\Applications\Games", ConnectionOptions);
+                ConnectionOptions connectionOptions = new ConnectionOptions();
+                ManagementScope managementScope = new ManagementScope(@"ROOT\CIMV2\Applications\Games", connectionOptions);
 
                 // SELECT * FROM Game
-                ObjectQuery ObjectQuery = new ObjectQuery("SELECT * FROM Game");
-                ManagementObjectSearcher ManagementObjectSearcher = new ManagementObjectSearcher(ManagementScope, ObjectQuery);
+                ObjectQuery objectQuery = new ObjectQuery("SELECT * FROM Game");
+                ManagementObjectSearcher managementObjectSearcher = new ManagementObjectSearcher(managementScope, objectQuery);
 
                 // get all elements from game class instances
-                foreach (ManagementObject managementObject in ManagementObjectSearcher.Get())
+                foreach (ManagementObject managementObject in managementObjectSearcher.Get())
                 {
                     // Convert ManagementObject to generic WMI game data class
                     wmiGameList.Add(getGameInfo(managementObject));
