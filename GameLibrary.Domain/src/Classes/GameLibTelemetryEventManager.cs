@@ -16,51 +16,49 @@ namespace GameLibrary.Domain.Classes
       int failCount = 0;
       var telemetryClient = new TelemetryClientWin32();
 
-      MetadataStatus maskedStatus = status;
-
       // The order of checks sets the priority when several flags are set: GameInfoNotFound first,
       // then the specs errors, then the image errors. The first match wins.
-      if (maskedStatus.HasFlag(MetadataStatus.GameInfoNotFound))
+      if (status.HasFlag(MetadataStatus.GameInfoNotFound))
       {
         failReason = "GameInfoNotFound";
         failCount = 1;
       }
-      else if (maskedStatus.HasFlag(MetadataStatus.MetadataSpecsDownloadErrorMaxRetries))
+      else if (status.HasFlag(MetadataStatus.MetadataSpecsDownloadErrorMaxRetries))
       {
         failReason = "MetadataSpecsDownloadErrorMaxRetries";
         failCount = 3;
       }
-      else if (maskedStatus.HasFlag(MetadataStatus.MetadataSpecsDownloadErrorRetry1))
+      else if (status.HasFlag(MetadataStatus.MetadataSpecsDownloadErrorRetry1))
       {
         failReason = "MetadataSpecsDownloadErrorRetry1";
         failCount = 1;
       }
-      else if (maskedStatus.HasFlag(MetadataStatus.MetadataSpecsDownloadErrorRetry2))
+      else if (status.HasFlag(MetadataStatus.MetadataSpecsDownloadErrorRetry2))
       {
         failReason = "MetadataSpecsDownloadErrorRetry2";
         failCount = 2;
       }
-      else if (maskedStatus.HasFlag(MetadataStatus.MetadataSpecsDownloadErrorRetry3))
+      else if (status.HasFlag(MetadataStatus.MetadataSpecsDownloadErrorRetry3))
       {
         failReason = "MetadataSpecsDownloadErrorRetry3";
         failCount = 3;
       }
-      else if (maskedStatus.HasFlag(MetadataStatus.MetadataImageDownloadErrorMaxRetries))
+      else if (status.HasFlag(MetadataStatus.MetadataImageDownloadErrorMaxRetries))
       {
         failReason = "MetadataImageDownloadErrorMaxRetries";
         failCount = 3;
       }
-      else if (maskedStatus.HasFlag(MetadataStatus.MetadataImageDownloadErrorRetry1)) // Retry 1
+      else if (status.HasFlag(MetadataStatus.MetadataImageDownloadErrorRetry1)) // Retry 1
       {
         failReason = "MetadataImageDownloadErrorRetry1";
         failCount = 1;
       }
-      else if (maskedStatus.HasFlag(MetadataStatus.MetadataImageDownloadErrorRetry2)) // Retry 2
+      else if (status.HasFlag(MetadataStatus.MetadataImageDownloadErrorRetry2)) // Retry 2
       {
         failReason = "MetadataImageDownloadErrorRetry2";
         failCount = 2;
       }
-      else if (maskedStatus.HasFlag(MetadataStatus.MetadataImageDownloadErrorRetry3)) // Retry 3
+      else if (status.HasFlag(MetadataStatus.MetadataImageDownloadErrorRetry3)) // Retry 3
       {
         failReason = "MetadataImageDownloadErrorRetry3";
         failCount = 3;

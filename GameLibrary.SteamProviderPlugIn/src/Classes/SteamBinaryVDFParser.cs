@@ -79,7 +79,7 @@ namespace GameLibrary.SteamProviderPlugIn.Classes
         }
         private void readEntries(BinaryReader reader, Dictionary<string, object> entries)
         {
-            while (readEntry(reader, entries) != (byte)8);
+            while (readEntry(reader, entries) != 8);
         }
 
         /// <summary>
@@ -89,7 +89,7 @@ namespace GameLibrary.SteamProviderPlugIn.Classes
         private byte readEntry(BinaryReader reader, Dictionary<string, object> entries)
         {
             byte type = reader.ReadByte();
-            if (type == (byte)8)
+            if (type == 8)
             {
                 return type;
             }
