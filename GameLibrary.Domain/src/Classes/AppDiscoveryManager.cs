@@ -462,15 +462,15 @@ namespace GameLibrary.Domain.Classes
                 gameData.FanArtColors == null)
             {
                 // Update the FanArt
-                var metatadaFanArtProcessResult = FanArtProcessor.ProcessMetatadaFanArt(gameData, fanArtRepositoryPath,
+                var metadataFanArtProcessResult = FanArtProcessor.ProcessMetadataFanArt(gameData, fanArtRepositoryPath,
                     out SerializableColor clrPrimary, out SerializableColor clrSecondary);
 
                 // The cover is taken from the metadata URL first. The executable's icon is only
                 // tried when that fails and no image error has been recorded yet, which stops
                 // repeated extraction attempts on every run.
-                if (metatadaFanArtProcessResult == MetadataStatus.ImageDownloaded)
+                if (metadataFanArtProcessResult == MetadataStatus.ImageDownloaded)
                 {
-                    MetadataStatus metadataStatus = gameData.MetadataStatus.UpdateMetadataImageDownload(metatadaFanArtProcessResult);
+                    MetadataStatus metadataStatus = gameData.MetadataStatus.UpdateMetadataImageDownload(metadataFanArtProcessResult);
 
                     gameDataRepository.UpdateMetadata(gameData, metadataStatus);
                     if (metadataStatus.HasFlag(MetadataStatus.ImageDownloaded))

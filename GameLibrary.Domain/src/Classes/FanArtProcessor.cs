@@ -23,7 +23,7 @@ namespace GameLibrary.Domain.Classes
         /// fan-art URL, then stores it as "&lt;ID&gt;.png" in the repository. On success FanArtPath
         /// holds only the file name.
         /// </summary>
-        public static MetadataStatus ProcessMetatadaFanArt(IGameData game, string fanArtRepositoryPath, out SerializableColor lightColor, out SerializableColor darkColor)
+        public static MetadataStatus ProcessMetadataFanArt(IGameData game, string fanArtRepositoryPath, out SerializableColor lightColor, out SerializableColor darkColor)
         {
             lightColor = SerializableColor.Empty;
             darkColor = SerializableColor.Empty;
@@ -276,11 +276,11 @@ namespace GameLibrary.Domain.Classes
             }
             catch (System.Net.WebException ex)
             {//Trying to open nonexistent web page 
-                logger?.WriteError($"FanArtProcessor.ProcessMetatadaFanArt Error opening: {url}", null, ex.ToString());
+                logger?.WriteError($"FanArtProcessor.ProcessMetadataFanArt Error opening: {url}", null, ex.ToString());
             }
             catch (Exception ex)
             {
-                logger?.WriteError("FanArtProcessor.ProcessMetatadaFanArt Error:", null, ex.ToString());
+                logger?.WriteError("FanArtProcessor.ProcessMetadataFanArt Error:", null, ex.ToString());
             }
         }
         

@@ -449,7 +449,7 @@ namespace GameLibrary.Domain.Classes
         if (!string.IsNullOrEmpty(updatedGameData.ProviderFanArtPath) || MetadataStatusHelper.CanRetryMetadataImageDownload(updatedGameData.MetadataStatus))
         {
           // Update fanart
-          MetadataStatus fanArtMetadataStatus = FanArtProcessor.ProcessMetatadaFanArt(updatedGameData, fanArtRepositoryPath, out SerializableColor lightfanArtSerializableColor, out SerializableColor darkfanArtSerializableColor);
+          MetadataStatus fanArtMetadataStatus = FanArtProcessor.ProcessMetadataFanArt(updatedGameData, fanArtRepositoryPath, out SerializableColor lightfanArtSerializableColor, out SerializableColor darkfanArtSerializableColor);
           // Only a DoneGetItOldWay result ends the method here. Any other status falls through to
           // the icon fallback below.
           if (fanArtMetadataStatus == MetadataStatus.DoneGetItOldWay)
