@@ -65,11 +65,10 @@ namespace GameLibrary.Domain.Classes
                 string fanIconRepositoryPath = createFanIconDirectory(repositoryPath);
 
                 // Process paths
-                string globalPath = GLOBAL_START_MENU_PATH;
                 // For example, a UserProfile of C:\Users\x gives
                 // C:\Users\x\AppData\Roaming\Microsoft\Windows\Start Menu\Programs.
                 string userPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), USER_START_MENU_PATH);
-                IList<IGameData> games = discoverApps(new string[] { globalPath, userPath });
+                IList<IGameData> games = discoverApps(new string[] { GLOBAL_START_MENU_PATH, userPath });
 
                 // Update the game data repository with the recent discovery (handle the removed ones)
                 updateGameDataRepositoryWithRecentDiscovery(gameDataRepository, games);

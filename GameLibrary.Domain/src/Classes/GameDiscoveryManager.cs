@@ -103,10 +103,9 @@ namespace GameLibrary.Domain.Classes
           discoverTasks.Add(Task<Tuple<bool, IList<IGameData>>>.Factory.StartNew(provider.Discover));
         }
 
-        Task[] discoverArray = discoverTasks.ToArray();
         // WaitAll throws if any provider task faulted. The catch below then aborts the entire
         // discovery, not just that provider's part.
-        Task.WaitAll(discoverArray);
+        Task.WaitAll(discoverTasks.ToArray());
 
         IList<IGameData> discoveredGames = new List<IGameData>();
         foreach (Task<Tuple<bool, IList<IGameData>>> discoverTask in discoverTasks)
